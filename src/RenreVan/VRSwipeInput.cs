@@ -30,14 +30,14 @@ namespace RenreVan {
 				// is zero and counts as SWIPE_DOWN.
 				SwipeDirection = mousePos - downPosition;
 				SwipeDirection.Normalize();
-				// The larger axis decides; positive x gives SWIPE_LEFT and negative x gives
-				// SWIPE_RIGHT as written.
+				// The larger axis decides; positive x gives SWIPE_RIGHT and negative x gives
+				// SWIPE_LEFT.
 				if (SwipeDirection.x * SwipeDirection.x > SwipeDirection.y * SwipeDirection.y) {
 					if (SwipeDirection.x > 0f) {
-						Swipe = SWIPE_LEFT;
+						Swipe = SWIPE_RIGHT;
 					}
 					else {
-						Swipe = SWIPE_RIGHT;
+						Swipe = SWIPE_LEFT;
 					}
 				}
 				else {
