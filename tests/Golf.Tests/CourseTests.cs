@@ -34,6 +34,7 @@ public class CourseTests {
 		Assert.InRange(hole.position.y - ground.point.y, 0.01f, 0.07f);
 		Assert.True(Vector3.Dot(hole.forward, ground.normal) > 0.95f);
 		Assert.True(ground.collider is MeshCollider);
+		Assert.NotNull(Play.Find("Course"));
 
 		var terrain = Play.Find("Terrain").GetComponent<ProceduralTerrain>();
 		Assert.NotEqual(default(Color), terrain.materials[0].GetColor("_DiffuseColor"));
