@@ -131,7 +131,7 @@ public class GazeTests {
 	[Fact]
 	public void J19_InVRATouchedFieldOpensTheKeyboardBelowItWhichTypesAndMasks() {
 		VRKeyboard keyboard = null;
-		InputField field = null;
+		InputField field = null, plain = null;
 		VRSettings.enabled = true;
 		try {
 			Play.Scene(() => {
@@ -140,34 +140,48 @@ public class GazeTests {
 				board.SetActive(false);
 				keyboard = board.AddComponent<VRKeyboard>();
 				keyboard.preview = new GameObject("Preview").AddComponent<Text>();
-				var box = new GameObject("Field");
-				box.transform.localPosition = new Vector3(0f, 0f, 5f);
-				box.AddComponent<BoxCollider>();
-				field = box.AddComponent<InputField>();
-				field.text = "ab";
-				field.contentType = InputField.ContentType.Password;
-				var text = box.AddComponent<VRTextInteractable>();
-				text.vrKeyboard = keyboard;
-				text.scramblePassword = true;
+				InputField Field(string name, float x, string text, bool password) {
+					var box = new GameObject(name);
+					box.transform.localPosition = new Vector3(x, 0f, 5f);
+					box.AddComponent<BoxCollider>();
+					var input = box.AddComponent<InputField>();
+					input.text = text;
+					if (password) {
+						input.contentType = InputField.ContentType.Password;
+					}
+					var interactable = box.AddComponent<VRTextInteractable>();
+					interactable.vrKeyboard = keyboard;
+					interactable.scramblePassword = password;
+					return input;
+				}
+				field = Field("Field", 0f, "ab", true);
+				plain = Field("Plain", 2f, "xy", false);
 			});
 			Program.Fire(1f);
 			Assert.True(field.isFocused && keyboard.gameObject.activeSelf && keyboard.password);
 			Assert.Equal(new Vector3(0f, -140f, 5f), keyboard.transform.localPosition);
+			Assert.Equal("**", keyboard.preview.text);
 			Program.Fire(0f);
 			Assert.Equal(2, field.caretPosition);
-			keyboard.PressKey("c");
-			Assert.Equal("abc", field.text);
-			Assert.Equal("***", keyboard.preview.text);
-			keyboard.PressKey("\b");
-			Assert.Equal("ab", field.text);
+			foreach (var key in new[] { "c", "d", "\b", "e" }) {
+				keyboard.PressKey(key);
+			}
+			Assert.Equal("abce", field.text);
+			Assert.Equal("****", keyboard.preview.text);
+
+			// The head turns to a second field: touched with the keyboard open, it shows its own text, unmasked.
+			VRClient.Client.transform.localRotation = Quaternion.LookRotation(plain.transform.position);
+			Program.Fire(1f);
+			Assert.Equal("xy", keyboard.preview.text);
+			Program.Fire(0f);
 			keyboard.PressKey("Done");
 			Assert.False(keyboard.gameObject.activeSelf);
 
 			VRSettings.enabled = false;
-			field.caretPosition = 0;
+			plain.caretPosition = 0;
 			Program.Fire(1f);
 			Program.Fire(0f);
-			Assert.Equal(2, field.caretPosition);
+			Assert.Equal(2, plain.caretPosition);
 			Assert.False(keyboard.gameObject.activeSelf);
 		} finally {
 			VRSettings.enabled = false;
