@@ -34,6 +34,8 @@ public class PlayTests {
 	[Fact]
 	public void J4_AShotFliesRollsAndStopsThenThePlayerStandsBesideTheBallFacingTheHole() {
 		var game = Play.Course();
+		// Faces away from the hole, which lies ahead, so the shot cannot roll into the cup.
+		Program.Look(180f / VRClient.Client.MouseSensitivity, 0f);
 		Play.Click();
 		float low = 100f, high = -100f;
 		for (var i = 0; i < 60; i++) {
@@ -61,7 +63,8 @@ public class PlayTests {
 		Assert.True(Vector3.Dot(game.menuButtons.forward, toHole.normalized) > 0.999f);
 		Assert.True(game.menuButtons.gameObject.activeSelf);
 
-		// Back after the first shot leaves the ball where it stopped.
+		// Back after the first shot leaves the ball where it stopped, once the menu has followed the player (each second).
+		Play.Seconds(1f);
 		Play.Click();
 		Program.Aim("Back");
 		Play.Click();
