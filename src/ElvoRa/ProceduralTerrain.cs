@@ -164,6 +164,8 @@ public class ProceduralTerrain : MonoBehaviour {
 							newMesh = true;
 						} else {
 							mesh = mf.sharedMesh;
+							// Cleared so the old triangles don't refuse fewer vertices.
+							mesh.Clear();
 							newMesh = false;
 						}
 					}
@@ -283,6 +285,13 @@ public class ProceduralTerrain : MonoBehaviour {
 					mn = bnormals[cid];
 					muv = buvs[cid];
 					mta = btriangles[cid];
+					// A stopped run can leave a chunk's lists unuploaded; they start empty again.
+					for (int i = 0; i < nMaterials; i++) {
+						mv[i].Clear();
+						mn[i].Clear();
+						muv[i].Clear();
+						mta[i].Clear();
+					}
 				}
 				
 				for (int x2 = 0; x2 < CHUNK_SIZE; x2++) {
@@ -355,12 +364,12 @@ public class ProceduralTerrain : MonoBehaviour {
 								mid = 1;
 							}
 							cur = c.b;
-							if (cur > max) {
+							if (nMaterials > 2 && cur > max) {
 								max = cur;
 								mid = 2;
 							}
 							cur = c.a;
-							if (cur > max) {
+							if (nMaterials > 3 && cur > max) {
 								max = cur;
 								mid = 3;
 							}

@@ -11,6 +11,10 @@ public static class TangentSolver {
 		Vector3[] vertices = theMesh.vertices;
 		Vector3[] normals = theMesh.normals;
 		Vector2[] texcoords = theMesh.uv;
+		// Tangents follow the UVs, so a mesh without them, such as the terrain's, gets none.
+		if (texcoords.Length == 0) {
+			return;
+		}
 		int[] triangles = theMesh.triangles;
 		int triangleCount = triangles.Length / 3;
 		Vector4[] tangents = new Vector4[vertexCount];

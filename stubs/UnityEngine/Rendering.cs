@@ -114,11 +114,26 @@ namespace UnityEngine {
 
 		public int vertexCount => vertices.Length;
 
-		public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
+		/// <summary>As in Unity, vertices fewer than the triangles use are refused with an error.</summary>
+		public void SetVertices(List<Vector3> inVertices) {
+			if (System.Array.Exists(triangles, i => i >= inVertices.Count)) {
+				System.Console.Error.WriteLine("Mesh.vertices is too small: the triangles use more.");
+				return;
+			}
+			vertices = inVertices.ToArray();
+		}
 		public void SetNormals(List<Vector3> inNormals) { normals = inNormals.ToArray(); }
 		public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
 		public void SetTriangles(List<int> inTriangles, int submesh) { triangles = inTriangles.ToArray(); }
 		public void UploadMeshData(bool markNoLongerReadable) {}
+
+		public void Clear() {
+			vertices = normals = new Vector3[0];
+			uv = new Vector2[0];
+			colors = new Color[0];
+			tangents = new Vector4[0];
+			triangles = new int[0];
+		}
 
 		public void RecalculateBounds() {
 			boundsMin = boundsMax = vertices.Length > 0 ? vertices[0] : Vector3.zero;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using ElvoRa;
 using RenreVan;
 using UnityEngine;
@@ -69,6 +70,53 @@ public class CourseTests {
 
 		terrain.StopGenerating();
 		Assert.False(course.GetChild(0).gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void J20_TerrainWithTwoMaterialsRegeneratesWholeAfterAStopAndALayoutChange() {
+		ProceduralTerrain terrain = null;
+		var split = false;
+		Play.Scene(() => {
+			var g = new GameObject("Terrain");
+			g.transform.localScale = new Vector3(4f, 1f, 1f);
+			terrain = g.AddComponent<ProceduralTerrain>();
+			terrain.materials = new[] { new Material(), new Material() };
+			terrain.meshDestination = new GameObject("Course");
+			// Blue leads at first (no material of its own); then each chunk is half red, half green.
+			terrain.terrainChunkFunction = (x, z) => (float px, float pz, out float d, ref Color c) => {
+				d = 0f;
+				c = !split ? Color.blue : pz > 0f ? new Color(0f, 1f, 0f, 0f) : new Color(1f, 0f, 0f, 0f);
+			};
+		});
+		void Generate() {
+			terrain.UpdateMesh();
+			for (var i = 0; i < 5000 && terrain.IsGenerating(); i++) {
+				Engine.Step();
+				Thread.Sleep(1);
+			}
+			Assert.False(terrain.IsGenerating());
+			var course = terrain.meshDestination.transform;
+			var triangles = 0;
+			for (var i = 0; i < course.childCount; i++) {
+				var mesh = course.GetChild(i).GetComponent<MeshFilter>().sharedMesh;
+				if (course.GetChild(i).gameObject.activeSelf) {
+					Assert.Equal(mesh.triangles.Length, mesh.vertexCount);
+					triangles += mesh.triangles.Length / 3;
+				}
+			}
+			Assert.Equal(4 * 64 * 64 * 2, triangles);
+		}
+
+		// Stopped with three chunks shown and the fourth written, then started again at once.
+		terrain.UpdateMesh();
+		for (var i = 0; i < 5000 && terrain.meshDestination.transform.childCount < 3; i++) {
+			Engine.Step();
+			Thread.Sleep(1);
+		}
+		terrain.StopGenerating();
+		Generate();
+		split = true;
+		Generate();
 	}
 
 	[Fact]
