@@ -88,16 +88,17 @@ public class Game : MonoBehaviour
         {
             tipText.gameObject.SetActive(false);
         }
-        if (PlayerPrefs.HasKey("sq"))
+        if (PlayerPrefs.HasKey("sq") || PlayerPrefs.HasKey("aa") || PlayerPrefs.HasKey("ms") || PlayerPrefs.HasKey("fv"))
         {
-            shadowQualityValue = PlayerPrefs.GetInt("sq");
+            // Each setting is saved on its own change; one never saved takes its default, as below.
+            shadowQualityValue = PlayerPrefs.GetInt("sq", 1);
             QualitySettings.SetQualityLevel(shadowQualityValue);
             aaQualityValue = PlayerPrefs.GetInt("aa");
             // Stored index maps to MSAA samples: 0 off, 1 is 2x, 2 is 4x, 3 is 8x.
             QualitySettings.antiAliasing = (aaQualityValue == 0 ? 0 : (int)Mathf.Pow(2, aaQualityValue));
             mouseSensitivityValue = PlayerPrefs.GetFloat("ms", 3f);
             client.MouseSensitivity = mouseSensitivityValue;
-            fieldOfViewValue = PlayerPrefs.GetInt("fv");
+            fieldOfViewValue = PlayerPrefs.GetInt("fv", 9);
             // Index 0 to 9 maps to 60 to 90 degrees; 9 gives 60 + 30 = 90.
             Camera.main.fieldOfView = 60f + (fieldOfViewValue / 9f * 30f);
         }

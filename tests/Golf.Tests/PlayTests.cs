@@ -137,6 +137,13 @@ public class PlayTests {
 		Assert.Equal(2, QualitySettings.antiAliasing);
 		Assert.Equal(6f, VRClient.Client.MouseSensitivity, 3);
 		Assert.Equal(60f + 8f / 9f * 30f, Camera.main.fieldOfView, 3);
+
+		// A field of view saved on its own is restored too.
+		PlayerPrefs.DeleteAll();
+		PlayerPrefs.SetInt("fv", 3);
+		Engine.Load(1);
+		Engine.Step();
+		Assert.Equal(70f, Camera.main.fieldOfView, 3);
 	}
 
 	[Fact]
