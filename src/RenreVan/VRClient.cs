@@ -111,6 +111,11 @@ namespace RenreVan {
 				    InteractableRaycastLayerMask)) {
 				ViewedObjectDistance = ViewedRaycastHit.distance;
 				var hitObj = ViewedRaycastHit.collider.gameObject;
+				// A child collider stands for its VRInteractable parent, which ViewedObject holds.
+				var hitInteractable = hitObj.GetComponentInParent<VRInteractable>();
+				if (hitInteractable != null) {
+					hitObj = hitInteractable.gameObject;
+				}
 				if (hitObj != ViewedObject) {
 					// View changed to a different object!
 					if (ViewedInteractable != null) {
@@ -147,7 +152,7 @@ namespace RenreVan {
 					}
 
 					if (reticle != null) {
-						reticleMaterial.SetVector(paramsProperty, new Vector2(1f, progress));
+						reticleMaterial.SetVector(paramsProperty, new Vector2(ViewedInteractable == null ? 0f : 1f, progress));
 					}
 				}
 			}
@@ -225,7 +230,7 @@ namespace RenreVan {
 
 		/// <summary>
 		/// Needs the Overlay child; unlike the other overlay methods this doesn't check for null.
-		/// Starting a new fade overwrites the shared state, leaving any running fade to read it.
+		/// Starting a new fade stops the running one and takes its place.
 		/// </summary>
 		public void LerpOverlayColor(Color src, Color dst, float time, System.Action onFinished) {
 			overlayMaterial.SetColor(tintProperty, src);
@@ -235,9 +240,13 @@ namespace RenreVan {
 			lerpOverlaySrc = src;
 			lerpOverlayDst = dst;
 			onLerpOverlayFinished = onFinished;
-			StartCoroutine(lerpOverlayColorProc());
+			if (lerpOverlayRoutine != null) {
+				StopCoroutine(lerpOverlayRoutine);
+			}
+			lerpOverlayRoutine = StartCoroutine(lerpOverlayColorProc());
 		}
 		
+		Coroutine lerpOverlayRoutine;
 		float lerpOverlayLastTime;
 		Color lerpOverlaySrc, lerpOverlayDst;
 		System.Action onLerpOverlayFinished;

@@ -175,10 +175,15 @@ namespace UnityEngine {
 		internal bool awoken, enabledNow, started;
 
 		/// <summary>Runs the routine at once up to its first yield; the frame step resumes it.</summary>
-		public void StartCoroutine(IEnumerator routine) {
+		public Coroutine StartCoroutine(IEnumerator routine) {
 			var r = new Engine.Routine { owner = this, body = routine };
 			Engine.routines.Add(r);
 			r.Advance();
+			return new Coroutine { routine = r };
+		}
+
+		public void StopCoroutine(Coroutine routine) {
+			routine.routine.done = true;
 		}
 
 		public void StopAllCoroutines() {
@@ -188,6 +193,10 @@ namespace UnityEngine {
 				}
 			}
 		}
+	}
+
+	public sealed class Coroutine {
+		internal Engine.Routine routine;
 	}
 
 	public sealed class WaitForSeconds {

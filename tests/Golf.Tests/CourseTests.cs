@@ -155,13 +155,15 @@ public class CourseTests {
 		client.SetOverlay(texture, Color.blue);
 		Assert.Same(texture, Overlay().GetTexture("_MainTex"));
 
-		var finished = false;
-		client.LerpOverlayColor(Color.clear, Color.white, 0.5f, () => finished = true);
+		// A new fade takes the place of a running one: one callback.
+		var finished = 0;
+		client.LerpOverlayColor(Color.black, Color.clear, 2f, () => finished++);
+		client.LerpOverlayColor(Color.clear, Color.white, 0.5f, () => finished++);
 		Play.Seconds(0.25f);
 		Assert.InRange(Overlay().GetColor("_Tint").r, 0.4f, 0.6f);
-		Assert.False(finished);
+		Assert.Equal(0, finished);
 		Play.Seconds(0.3f);
-		Assert.True(finished);
+		Assert.Equal(1, finished);
 		Assert.Equal(Color.white, Overlay().GetColor("_Tint"));
 		Assert.True(overlay.activeSelf);
 

@@ -16,10 +16,15 @@ public class GazeTests {
 		return e;
 	}
 
-	static void Target(string name, Vector3 position, int layer, float reach) {
+	static void Target(string name, Vector3 position, int layer, float reach, bool partCollider = false) {
 		var g = new GameObject(name) { layer = layer };
 		g.transform.localPosition = position;
-		g.AddComponent<BoxCollider>();
+		var body = g;
+		if (partCollider) {
+			body = new GameObject(name + " part") { layer = layer };
+			body.transform.SetParent(g.transform, false);
+		}
+		body.AddComponent<BoxCollider>();
 		var target = g.AddComponent<VRInteractableObject>();
 		target.MaxInteractionDistance = reach;
 		target.OnViewBegin = Logged(name + " view");
@@ -36,6 +41,7 @@ public class GazeTests {
 			Target("Near", new Vector3(0f, 0f, 5f), 5, 1000f);
 			Target("Masked", new Vector3(0f, 0f, 3f), 0, 1000f);
 			Target("Far", new Vector3(5f, 0f, 0f), 5, 2f);
+			Target("Whole", new Vector3(-5f, 0f, 0f), 5, 1000f, true);
 		});
 		var client = VRClient.Client;
 		Engine.Step();
@@ -56,6 +62,16 @@ public class GazeTests {
 		Assert.Equal("Far", client.ViewedObject.name);
 		Assert.Null(client.ViewedInteractable);
 		Assert.Equal(new[] { "Near view", "Near touch", "Near untouch", "Near touch", "Near untouch", "Near unview" }, events);
+
+		// A collider on a part stands for its interactable: a held touch goes on.
+		Program.Fire(0f);
+		events.Clear();
+		Program.Look(-180f, 0f);
+		Program.Fire(1f);
+		Play.Seconds(0.1f);
+		Assert.Equal("Whole", client.ViewedObject.name);
+		Assert.Equal(new[] { "Whole view", "Whole touch" }, events);
+		Program.Fire(0f);
 
 		Program.Look(0f, -500f);
 		Assert.Equal(89f, client.transform.localEulerAngles.x, 2);
