@@ -62,14 +62,13 @@ namespace QuaveRel {
 			// Parented to the main camera so reflections are captured from the viewer's position.
 			reflectionOrigin.SetParent(mainCamera.transform, false);
 			ApplySettings();
-		}
-		
-		void Start() {
+			// Started on each enable, as OnDisable stops it.
 			StartCoroutine(autoUpdateReflection());
 		}
 
 		void OnDisable() {
-			Destroy(reflectionCamera);
+			StopAllCoroutines();
+			Destroy(reflectionCamera.gameObject);
 			if (reflectionOrigin != null) {
 				Destroy(reflectionOrigin.gameObject);
 			}

@@ -139,6 +139,13 @@ public class CourseTests {
 		Play.Seconds(1f);
 		Assert.InRange(cube.renders - faces, 4, 6);
 
+		// Turned off and on again, it makes new textures and goes on refreshing them.
+		reflections.reflectionUpdateDelay = 0.1f;
+		reflections.gameObject.SetActive(false);
+		reflections.gameObject.SetActive(true);
+		Play.Seconds(0.3f);
+		Assert.NotSame(cube, reflections.reflectionShader.GetTexture("_MainCube"));
+
 		reflections.fogColor = Color.blue;
 		reflections.ApplySettings();
 		Assert.Equal(Color.blue, Shader.GetGlobalColor("_ELFogColor"));
