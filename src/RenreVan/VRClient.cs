@@ -111,7 +111,9 @@ namespace RenreVan {
 				    InteractableRaycastLayerMask)) {
 				ViewedObjectDistance = ViewedRaycastHit.distance;
 				var hitObj = ViewedRaycastHit.collider.gameObject;
-				// A child collider stands for its VRInteractable parent, which ViewedObject holds.
+				// Hitting a child collider resolves to the nearest VRInteractable parent, and
+				// ViewedObject becomes that parent so moving between its colliders doesn't
+				// restart the view.
 				var hitInteractable = hitObj.GetComponentInParent<VRInteractable>();
 				if (hitInteractable != null) {
 					hitObj = hitInteractable.gameObject;
@@ -129,16 +131,7 @@ namespace RenreVan {
 					}
 
 					ViewedObject = hitObj;
-					ViewedInteractable = ViewedObject.GetComponent<VRInteractable>();
-					// Hitting a child collider resolves to the nearest VRInteractable parent, and
-					// ViewedObject becomes that parent so moving between its colliders doesn't
-					// restart the view.
-					if (ViewedInteractable == null) {
-						ViewedInteractable = ViewedObject.GetComponentInParent<VRInteractable>();
-						if (ViewedInteractable != null) {
-							ViewedObject = ViewedInteractable.gameObject;
-						}
-					}
+					ViewedInteractable = hitInteractable;
 
 					if (ViewedInteractable != null) {
 						// Out of range, the object stays viewed but not interactable; nothing is
