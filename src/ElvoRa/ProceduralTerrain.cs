@@ -441,6 +441,7 @@ public class ProceduralTerrain : MonoBehaviour {
 		widthInChunks = 0; // stop previous thread's computation, if any
 		lengthInChunks = 0;
 		updatingMesh = false;
+		StopAllCoroutines();
 		if (thread != null) {
 			thread.Join();
 		}

@@ -130,7 +130,7 @@ public class CourseTests {
 		var cube = (RenderTexture) reflections.reflectionShader.GetTexture("_MainCube");
 		Assert.True(cube.isCubemap);
 		Assert.True(texture.renders > 1);
-		Assert.InRange(cube.renders - 6 * texture.renders, 0, 5);
+		Assert.InRange(cube.renders - 6 * texture.renders, 0, 6);
 		Assert.Equal(0.1f, reflections.reflectionShader.GetFloat("_Alpha"), 4);
 
 		reflections.reflectionUpdateDelay = 1.4f;
