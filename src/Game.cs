@@ -57,7 +57,7 @@ public class Game : MonoBehaviour
     /**
      * Tracks state changes, it is public so the rotate arrows can change some slightly different things when changed.
      */
-    public int state = 999;
+    public int state = STATE_LOADING;
 
     /**
      * Sets up a few things on the singelton manager class plus a couple variables,
@@ -319,13 +319,7 @@ public class Game : MonoBehaviour
         // Compute a target position
         Vector3 tpos = hole.localPosition;
         tpos.y += 0.05f;
-        Vector3 k = gBody.angularVelocity;
-        float spin = k.magnitude;
-        float spinv = spin;
-        if (spinv > 1f)
-        {
-            spinv = 1f;
-        }
+        float spin = gBody.angularVelocity.magnitude;
         gBody.constraints = RigidbodyConstraints.FreezeAll; // make sure the ball isn't moving
         Vector3 fwd = tpos - golfBall.localPosition; // how far away from the hole we are (so the ball can track it while spinning)
         fwd.Normalize();
@@ -376,7 +370,7 @@ public class Game : MonoBehaviour
         }
         ulong holesPlayed = 0UL;
         ulong totalScore = 0UL;
-        if ((PlayerPrefs.HasKey("c")))
+        if (PlayerPrefs.HasKey("c"))
         {
             // Saved as "holes:total"; a malformed value throws in ulong.Parse and the rest of the
             // animation does not run.
@@ -456,11 +450,11 @@ public class Game : MonoBehaviour
         }
         // Stored integers are converted back to scrollbar fractions; numberOfSteps must be above 1
         // or this divides by zero.
-        shadowQuality.value = (float)shadowQualityValue / (float)(shadowQuality.numberOfSteps - 1);
-        aaQuality.value = (float)aaQualityValue / (float)(aaQuality.numberOfSteps - 1);
+        shadowQuality.value = (float)shadowQualityValue / (shadowQuality.numberOfSteps - 1);
+        aaQuality.value = (float)aaQualityValue / (aaQuality.numberOfSteps - 1);
         // Inverse of OnMouseSensitivityChange: sensitivity 1 to 11 maps to 0 to 1.
         mouseSensitivity.value = (mouseSensitivityValue - 1f) * 0.1f;
-        fieldOfView.value = (float)fieldOfViewValue / (float)(fieldOfView.numberOfSteps - 1);
+        fieldOfView.value = (float)fieldOfViewValue / (fieldOfView.numberOfSteps - 1);
         // Saved so CloseMenu returns to aiming, firing or following as before.
         preMenuState = state;
         state = STATE_LOADING;
