@@ -167,7 +167,7 @@ public class CourseGeneration : MonoBehaviour
             Material mate = materials[i];
             // Shader properties are named _DiffuseColor, _DiffuseColor2, _DiffuseColor3 and so on;
             // index 0 has no suffix.
-            string str = i == 0 ? string.Empty : string.Concat(string.Empty, (i + 1));
+            string str = i == 0 ? string.Empty : (i + 1).ToString();
             // Two colors are consumed per material, so materialColors supports at most four
             // materials; a fifth would index past the array.
             mate.SetColor("_DiffuseColor" + str, materialColors[matColor++] + color * Random.Range(-0.1f, 0.1f));
@@ -206,26 +206,26 @@ public class CourseGeneration : MonoBehaviour
         }
         // Storm weather/etc
         bool storming = Random.value < 0.1f;
-        float clouderSpread = Random.Range(0f, 180f);
-        Vector4 sunMatColorOverride = Random.value > 0.5f ? Random.ColorHSV(0f, 0.2f, 0f, 1f, 0.7f, 1f) : Random.ColorHSV(0.8f, 1f, 0f, 1f, 0.7f, 1f);
+        float sunPitch = Random.Range(0f, 180f);
+        Vector4 sunsetColor = Random.value > 0.5f ? Random.ColorHSV(0f, 0.2f, 0f, 1f, 0.7f, 1f) : Random.ColorHSV(0.8f, 1f, 0f, 1f, 0.7f, 1f);
         // Sun pitch near 0 or 180 (horizon) gives weight near 1 to the sunset tint; at 90
         // (overhead) weight is 0. Example: 45 gives ((45)/90)^2 = 0.25.
-        sunLight.color = Vector4.LerpUnclamped(sunLight.color - Random.ColorHSV() * 0.15f, sunMatColorOverride, Mathf.Pow((Mathf.Abs(clouderSpread - 90f)) / 90f, 2f));
+        sunLight.color = Vector4.LerpUnclamped(sunLight.color - Random.ColorHSV() * 0.15f, sunsetColor, Mathf.Pow((Mathf.Abs(sunPitch - 90f)) / 90f, 2f));
         sunLight.intensity += Random.Range(0f, 1f);
         if (storming)
         {
             // Storms darken the scene; intensity can end below its starting value.
             sunLight.intensity -= 1.5f;
         }
-        sunLight.transform.localRotation = Quaternion.Euler(clouderSpread, Random.Range(0f, 360f), 0f);
+        sunLight.transform.localRotation = Quaternion.Euler(sunPitch, Random.Range(0f, 360f), 0f);
         // Stray clouds
         if (storming || Random.value < 0.5f)
         {
-            ParticleSystem.EmissionModule clouderEmission = clouds.emission;
-            clouderEmission.rate = new ParticleSystem.MinMaxCurve(Random.Range(0.1f, 3f) + (storming ? 10f : 0f));
+            ParticleSystem.EmissionModule cloudEmission = clouds.emission;
+            cloudEmission.rate = new ParticleSystem.MinMaxCurve(Random.Range(0.1f, 3f) + (storming ? 10f : 0f));
             clouds.startSpeed = Random.Range(0f, 10f + (storming ? 40f : 0f));
-            float shadeMatColor = Random.Range(0.2f, 1f);
-            clouds.startColor = new Vector4(shadeMatColor, shadeMatColor, shadeMatColor, Random.Range(0.5f, 1f));
+            float cloudShade = Random.Range(0.2f, 1f);
+            clouds.startColor = new Vector4(cloudShade, cloudShade, cloudShade, Random.Range(0.5f, 1f));
             clouds.transform.localRotation = Quaternion.Euler(new Vector3(0f, Random.Range(0f, 360f), 0f));
             clouds.gameObject.SetActive(true);
         }
@@ -233,7 +233,7 @@ public class CourseGeneration : MonoBehaviour
         mapBackground.SetFloat("_SunSize", Random.Range(0.6f, 0.9f));
         mapBackground.SetFloat("_Atmosphere", Random.Range(0f, storming ? 0.05f : 0.15f));
         mapBackground.SetVector("_SkyColor", Random.ColorHSV(0.54317546f, 0.5849582f, 0.4117647f, 0.47058824f, 0.78431374f, 0.8627451f) * (storming ? Random.Range(0.5f, 0.7f) : 1f));
-        mapBackground.SetVector("_SunsetColor", sunMatColorOverride);
+        mapBackground.SetVector("_SunsetColor", sunsetColor);
         // Game is starting
         pg.meshDestination.SetActive(true);
         teeOff.gameObject.SetActive(true);
