@@ -49,7 +49,7 @@ public class ProceduralTerrain : MonoBehaviour {
 	// vertices[chunkid][materialid]
 	List<Vector3>[][] bvertices = null;
 	List<Vector3>[][] bnormals = null;
-	List<Color>[][] buvs = null;
+	List<Color>[][] bcolors = null;
 	List<int>[][] btriangles = null;
 	
 	Thread thread;
@@ -97,7 +97,7 @@ public class ProceduralTerrain : MonoBehaviour {
 			// discard old cached vertices
 			bvertices = new List<Vector3>[newLen][];
 			bnormals = new List<Vector3>[newLen][];
-			buvs = new List<Color>[newLen][];
+			bcolors = new List<Color>[newLen][];
 			btriangles = new List<int>[newLen][];
 		}
 		
@@ -174,9 +174,9 @@ public class ProceduralTerrain : MonoBehaviour {
 					mesh.SetVertices(va);
 					va.Clear();
 					
-					List<Color> uv = buvs[id][m];
-					mesh.SetColors(uv);
-					uv.Clear();
+					List<Color> ca = bcolors[id][m];
+					mesh.SetColors(ca);
+					ca.Clear();
 					
 					List<int> ta = btriangles[id][m];
 					mesh.SetTriangles(ta, 0);
@@ -265,7 +265,7 @@ public class ProceduralTerrain : MonoBehaviour {
 				
 				List<Vector3>[] mv = bvertices[cid];
 				List<Vector3>[] mn = null;
-				List<Color>[] muv;
+				List<Color>[] mc;
 				List<int>[] mta;
 
 				// Lists are created once per chunk slot and reused on later runs of the same size.
@@ -273,23 +273,23 @@ public class ProceduralTerrain : MonoBehaviour {
 					// allocate materials
 					bvertices[cid] = mv = new List<Vector3>[nMaterials];
 					bnormals[cid] = mn = new List<Vector3>[nMaterials];
-					buvs[cid] = muv = new List<Color>[nMaterials];
+					bcolors[cid] = mc = new List<Color>[nMaterials];
 					btriangles[cid] = mta = new List<int>[nMaterials];
 					for (int i = 0; i < nMaterials; i++) {
 						mv[i] = new List<Vector3>();
 						mn[i] = new List<Vector3>();
-						muv[i] = new List<Color>();
+						mc[i] = new List<Color>();
 						mta[i] = new List<int>();
 					}
 				} else {
 					mn = bnormals[cid];
-					muv = buvs[cid];
+					mc = bcolors[cid];
 					mta = btriangles[cid];
 					// A stopped run can leave a chunk's lists unuploaded; they start empty again.
 					for (int i = 0; i < nMaterials; i++) {
 						mv[i].Clear();
 						mn[i].Clear();
-						muv[i].Clear();
+						mc[i].Clear();
 						mta[i].Clear();
 					}
 				}
@@ -379,7 +379,7 @@ public class ProceduralTerrain : MonoBehaviour {
 												
 						List<Vector3> va = mv[mid];
 						List<Vector3> vn = mn[mid];
-						List<Color> vc = muv[mid];
+						List<Color> vc = mc[mid];
 						List<int> vt = mta[mid];
 						// Indices start at the list's current count. The two triangles (v3,v2,v1)
 						// and (v3,v4,v2) each get their own vertex copies, so nothing is shared
