@@ -28,7 +28,7 @@ public class VRTextInteractable : VRInteractable {
 		if (vrKeyboard != null && VRSettings.enabled) {
 			// Masking applies only when the field is a password type and scramblePassword is set.
 			vrKeyboard.password = textInput.contentType == InputField.ContentType.Password && scramblePassword;
-			vrKeyboard.d = textInput;
+			vrKeyboard.inputField = textInput;
 			vrKeyboard.UpdatePasswordState();
 			vrKeyboard.onDone = new UnityEngine.Events.UnityAction(closeKeyboard);
 			// Sits 140 units below the field in the same parent space.

@@ -4,18 +4,18 @@ using UnityEngine.Events;
 
 namespace RenreVan {
 	/// <summary>
-	/// The in-VR keyboard VRTextInteractable opens below a field: its keys type into d, and its preview
+	/// The in-VR keyboard VRTextInteractable opens below a field: its keys type into inputField, and its preview
 	/// shows what is typed, masked in password mode.
 	/// </summary>
 	public class VRKeyboard : MonoBehaviour {
 		public bool password;
-		public InputField d;
+		public InputField inputField;
 		public UnityAction onDone;
 		public Text preview;
 
 		public void UpdatePasswordState() {
 			if (preview != null) {
-				var typed = d == null ? "" : d.text;
+				var typed = inputField == null ? "" : inputField.text;
 				preview.text = password ? new string('*', typed.Length) : typed;
 			}
 		}
@@ -29,12 +29,12 @@ namespace RenreVan {
 				return;
 			}
 			if (key == "\b") {
-				if (d.text.Length > 0) {
-					d.text = d.text.Substring(0, d.text.Length - 1);
+				if (inputField.text.Length > 0) {
+					inputField.text = inputField.text.Substring(0, inputField.text.Length - 1);
 				}
 			}
 			else {
-				d.text += key;
+				inputField.text += key;
 			}
 			UpdatePasswordState();
 		}
