@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Threading;
 using ElvoRa;
 using RenreVan;
 using UnityEngine;
@@ -90,10 +89,7 @@ public class CourseTests {
 		});
 		void Generate() {
 			terrain.UpdateMesh();
-			for (var i = 0; i < 5000 && terrain.IsGenerating(); i++) {
-				Engine.Step();
-				Thread.Sleep(1);
-			}
+			Play.Generating(() => !terrain.IsGenerating());
 			Assert.False(terrain.IsGenerating());
 			var course = terrain.meshDestination.transform;
 			var triangles = 0;
@@ -109,10 +105,7 @@ public class CourseTests {
 
 		// Stopped with three chunks shown and the fourth written, then started again at once.
 		terrain.UpdateMesh();
-		for (var i = 0; i < 5000 && terrain.meshDestination.transform.childCount < 3; i++) {
-			Engine.Step();
-			Thread.Sleep(1);
-		}
+		Play.Generating(() => terrain.meshDestination.transform.childCount >= 3);
 		terrain.StopGenerating();
 		Generate();
 		split = true;

@@ -43,14 +43,19 @@ static class Play {
 		return Aiming();
 	}
 
-	/// <summary>Steps frames until the game aims, giving the terrain's worker thread real time meanwhile.</summary>
+	/// <summary>Steps frames until the game aims.</summary>
 	public static Game Aiming() {
-		for (var i = 0; i < 5000 && Game.game.state != 0; i++) {
+		Generating(() => Game.game.state == 0);
+		Assert.Equal(0, Game.game.state);
+		return Game.game;
+	}
+
+	/// <summary>Steps up to 5000 frames until done, giving the terrain's worker thread real time meanwhile.</summary>
+	public static void Generating(Func<bool> done) {
+		for (var i = 0; i < 5000 && !done(); i++) {
 			Engine.Step();
 			Thread.Sleep(1);
 		}
-		Assert.Equal(0, Game.game.state);
-		return Game.game;
 	}
 
 	/// <summary>Opens the settings once the menu has followed the player onto the tee.</summary>
